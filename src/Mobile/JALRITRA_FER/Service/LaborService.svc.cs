@@ -17,7 +17,7 @@ namespace Service
 {
     public class LaborService : ILaborService
     {
-        private string ConnectionString = // db azure
+        private string ConnectionString = System.Configuration.ConfigurationManager.AppSettings["ConnectionString"] ?? // db azure
             "Server=tcp:erp-db.example,1433;" +
             "Initial Catalog=<database>;Persist Security Info=False;User ID=<user>;Password=<password>;MultipleActiveResultSets=False;" +
             "Encrypt=True;TrustServerCertificate=False;Connection Timeout=30;";

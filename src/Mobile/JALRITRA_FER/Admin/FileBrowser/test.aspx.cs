@@ -89,7 +89,7 @@ namespace Service
                 try
                 {
                     sRslt = wc.DownloadString(new Uri(
-                    "https://biz.epost.go.kr/KpostPortal/openapi?regkey=<regkey>" + "&target=postNew" + "&query=" + euckr(search) + "&countPerPage=50&currentPage=" + curpage));
+                    (System.Configuration.ConfigurationManager.AppSettings["PostApiUrl"] ?? "https://biz.epost.go.kr/KpostPortal/openapi") + "?regkey=<regkey>" + "&target=postNew" + "&query=" + euckr(search) + "&countPerPage=50&currentPage=" + curpage));
 
                     Response.Write(sRslt);
                 }
