@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.Linq;
+using GST.Library;
 using MySqlConnector;
 
 namespace GST.Library
@@ -19,8 +20,9 @@ namespace GST.Library
 
         internal const char FieldSeparator = '\u001F';
         internal const char ParamSeparator = '\u001E';
+        internal const int ValueField = 6;
 
-        private readonly List<string> _params = new List<string>();
+        private readonly List<string[]> _params = new List<string[]>();
 
         /// <summary>
         /// LessType, MiddleType: both render alike here
@@ -31,13 +33,18 @@ namespace GST.Library
 
         public void Add(string name, ParameterDirection direction, int size, byte precision, byte scale, SqlDbType type, object value)
         {
-            _params.Add(string.Join(FieldSeparator.ToString(), name, direction, size, precision, scale, type,
-                Convert.ToString(value, CultureInfo.InvariantCulture)));
+            _params.Add(new[] { name, direction.ToString(), size.ToString(), precision.ToString(), scale.ToString(), type.ToString(),
+                Convert.ToString(value, CultureInfo.InvariantCulture) });
         }
 
         public string Render()
         {
-            return string.Join(ParamSeparator.ToString(), _params);
+            return Render(_params);
+        }
+
+        internal static string Render(IEnumerable<string[]> fields)
+        {
+            return string.Join(ParamSeparator.ToString(), fields.Select(f => string.Join(FieldSeparator.ToString(), f)));
         }
 
         internal static string[][] Parse(string rendered)
@@ -90,7 +97,7 @@ namespace GST.Components
         /// </summary>
         public void SelectData(DataSet ds, string tableName, string procedure, string rendered)
         {
-            using (MySqlCommand command = CreateCommand(procedure, rendered))
+            using (MySqlCommand command = CreateCommand(procedure, clsParamBuilder.Parse(rendered)))
             {
                 new MySqlDataAdapter(command).Fill(ds, tableName == "" ? "Table" : tableName);
             }
@@ -101,34 +108,34 @@ namespace GST.Components
         /// </summary>
         public void SaveDataOut(string procedure, string tableName, string message, ref string rendered)
         {
-            string[][] fields = GST.Library.clsParamBuilder.Parse(rendered);
-            using (MySqlCommand command = CreateCommand(procedure, rendered))
+            string[][] fields = clsParamBuilder.Parse(rendered);
+            using (MySqlCommand command = CreateCommand(procedure, fields))
             {
                 command.ExecuteNonQuery();
                 for (int i = 0; i < fields.Length; i++)
                 {
                     if (command.Parameters[i].Direction != ParameterDirection.Input)
                     {
-                        fields[i][6] = Convert.ToString(command.Parameters[i].Value, CultureInfo.InvariantCulture);
+                        fields[i][clsParamBuilder.ValueField] = Convert.ToString(command.Parameters[i].Value, CultureInfo.InvariantCulture);
                     }
                 }
             }
-            rendered = string.Join(GST.Library.clsParamBuilder.ParamSeparator.ToString(),
-                fields.Select(f => string.Join(GST.Library.clsParamBuilder.FieldSeparator.ToString(), f)));
+            rendered = clsParamBuilder.Render(fields);
         }
 
-        private MySqlCommand CreateCommand(string procedure, string rendered)
+        private MySqlCommand CreateCommand(string procedure, string[][] fields)
         {
             SqlCommand sqlCommand = new SqlCommand(procedure) { CommandType = CommandType.StoredProcedure };
-            foreach (string[] f in GST.Library.clsParamBuilder.Parse(rendered))
+            foreach (string[] f in fields)
             {
                 SqlDbType type = (SqlDbType)Enum.Parse(typeof(SqlDbType), f[5]);
+                string value = f[clsParamBuilder.ValueField];
                 SqlParameter p = new SqlParameter(f[0], type, int.Parse(f[2]))
                 {
                     Direction = (ParameterDirection)Enum.Parse(typeof(ParameterDirection), f[1]),
                     Precision = byte.Parse(f[3]),
                     Scale = byte.Parse(f[4]),
-                    Value = type == SqlDbType.VarBinary ? (object)Convert.FromBase64String(f[6]) : f[6]
+                    Value = type == SqlDbType.VarBinary ? (object)Convert.FromBase64String(value) : value
                 };
                 sqlCommand.Parameters.Add(p);
             }
@@ -159,7 +166,7 @@ namespace DINS.Library
         /// </summary>
         public string GetOutParamValue(string rendered, ParameterTypeEnum type, int index)
         {
-            string value = GST.Library.clsParamBuilder.Parse(rendered)[index][6];
+            string value = clsParamBuilder.Parse(rendered)[index][clsParamBuilder.ValueField];
             return type == ParameterTypeEnum.DateTime
                 ? DateTime.Parse(value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss") : value;
         }
