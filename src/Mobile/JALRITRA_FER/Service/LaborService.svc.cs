@@ -92,7 +92,7 @@ namespace Service
             {
                 // thumbnil
                 Stream readStream = new MemoryStream(img);
-                Stream resultStream = new MemoryStream();
+                MemoryStream resultStream = new MemoryStream();
 
                 Image image = Image.FromStream(readStream);
                 decimal newSizeRatio = 120 / Convert.ToDecimal(image.Width);
@@ -102,8 +102,7 @@ namespace Service
 
                 thumb_image.Save(resultStream, System.Drawing.Imaging.ImageFormat.Jpeg);
 
-                byte[] thumnail = new byte[0];
-                thumnail = (resultStream as MemoryStream).ToArray();
+                byte[] thumnail = resultStream.ToArray();
 
                 // DB
                 clsParamBuilder build = new clsParamBuilder(clsParamBuilder.BuilderParamType.MiddleType);
