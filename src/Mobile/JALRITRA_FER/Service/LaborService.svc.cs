@@ -129,9 +129,7 @@ namespace Service
                     string param = build.Render();
                     _db.SaveDataOut("DSBPR_TIMECARD_MOBILE_INSERT", "", "", ref param);
 
-                    string DT_TIMEREGION = string.Empty;// 서버에 저장된 출근 시각
-                    dzz_ucc_Parameters p7 = new dzz_ucc_Parameters();
-                    DT_TIMEREGION = p7.GetOutParamValue(param, ParameterTypeEnum.DateTime, 9);
+                    string DT_TIMEREGION = new dzz_ucc_Parameters().GetOutParamValue(param, ParameterTypeEnum.DateTime, 9);// 서버에 저장된 출근 시각
 
                     result = "SUCCESS" + "|" + DT_TIMEREGION;
                 }
